@@ -1,0 +1,440 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Data.Objects.DataClasses;
+using System.Linq;
+using System.Reflection;
+
+namespace ElteTor.Aliexpress.Common.Utility
+{
+    /// <summary>
+    /// 实体对象 直接FAST COPY
+    /// </summary>
+    public static class CopyEnitiy
+    {
+        /// <summary>
+        /// 数据集 修改
+        /// </summary>
+        public static D[] UpdateData<S, D>(this EntityCollection<S> source, EntityCollection<D> destination, string keyFildName, params string[] excludeName)
+            where S : class, new()
+            where D : class, new()
+        {
+
+            // Merges source into destination by the key property. Matches are updated in place and
+            // unmatched items are appended. Returns the destination entries whose key has no match
+            // in source, or null when there are none or either collection is null.
+            if (destination == null || null == source)
+                return null;
+
+            List<S> lsDB = new List<S>();//新增的数据
+            Type typeS = typeof(S);
+            foreach (S model in source)
+            {
+                // The key property is looked up case-insensitively. If S has no such property,
+                // null is returned before destination is touched.
+                PropertyInfo pi = typeS.GetProperty(keyFildName, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
+                if (null == pi)
+                    return null;
+
+                object keyValue = pi.GetValue(model, null);
+                // keyValue must not be null, because FindEntiity calls keyValue.Equals on it.
+                D dest = FindEntiity<D>(destination, keyFildName, keyValue);//根据 key值 查找传人的 bdc 实体对象
+                if (null == dest)
+                {
+                    // New items are added only after this loop, so two source items with the same
+                    // key both become new entries instead of the second updating the first.
+                    lsDB.Add(model);
+                }
+                else
+                {
+                    S s = model;
+                    D d = dest;
+                    Copy<S, D>(s, d, excludeName);
+                }
+            }//end for each
+
+            foreach (S model in lsDB)
+            {
+
+                S s = model;
+                D d = Copy<S, D>(s, excludeName);
+                destination.Add(d);
+
+            }
+
+            //bf 删除在数据库没有存在的数据
+            List<D> lsS = new List<D>();//
+            Type typeD = typeof(D);
+            // This pass runs after the additions, so the items just appended always find their
+            // source and are never returned for removal.
+            foreach (D model in destination)
+            {
+                D d1 = model;
+                PropertyInfo pi = typeD.GetProperty(keyFildName, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
+                // A null return here comes after destination has already been updated and
+                // extended.
+                if (null == pi)
+                    return null;
+
+                object keyValue = pi.GetValue(model, null);
+                S s = FindEntiity<S>(source, keyFildName, keyValue);//根据 key值 查找传人的 bdc 实体对象
+                if (null == s)
+                {
+                    lsS.Add(d1);
+                }
+            }
+
+            // Returns null rather than an empty array when nothing is left over.
+            if (lsS.Count > 0)
+                return lsS.ToArray();
+            else
+                return null;
+        }
+
+        /// <summary>
+        /// 根据 Key 查找 数据集中 相对应实体
+        /// </summary>
+        /// <typeparam name="D"></typeparam>
+        /// <param name="destination"></param>
+        /// <param name="keyFildName"></param>
+        /// <param name="keyValue"></param>
+        /// <returns></returns>
+        private static D FindEntiity<D>(EntityCollection<D> destination,string keyFildName, object keyValue)
+            where D : class, new()
+        {
+
+            Type typeD = typeof(D);
+            foreach (D model in destination)
+            {
+                // Every property of each item is scanned and names are compared
+                // case-insensitively. The first item whose value Equals keyValue wins. Boxed types
+                // must match: an int 5 does not equal a long 5.
+                foreach (PropertyInfo pi in typeD.GetProperties())
+                {
+                    if (pi.Name.ToLower() == keyFildName.ToLower())
+                    {
+                        object o = pi.GetValue(model, null);
+                        if (keyValue.Equals(o))
+                        {
+                            return model;
+                        }
+                    }
+                }
+                
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// 数据对象(tempModel) 直接复制到 建立一个新的数据类型
+        /// </summary>
+        public static D Copy<S, D>(this S source)
+            where S : class, new()
+            where D : class, new()
+        {
+            D d = new D();
+            Type tempType = typeof(S);
+            int n = Copy<S, D>(d, source);
+            return d;
+        }
+
+        /// <summary>
+        /// 数据对象(tempModel) 直接复制到 建立一个新的数据类型
+        /// </summary>
+        public static D Copy<S, D>(this S source, params string[] excludeName)
+            where S : class,new()
+            where D : class,new()
+        {
+            D d = new D();
+            Type tempType = typeof(S);
+            int n = Copy<S, D>(d, source, excludeName);
+            return d;
+        }
+
+        /// <summary>
+        /// 单个对象的类型同名属性copy
+        /// </summary>
+        public static D Copy<S, D>(this S source, D destination, params string[] excludeName) 
+            where S : class,new()
+            where D : class,new() 
+        {
+            Type tempType = typeof(S);
+            int n = Copy<S, D>(destination, source, excludeName);
+            return destination;
+        }
+
+        /// <summary>
+        /// 类型同名属性copy
+        /// </summary>
+        public static D[] Copy<S, D>(this S[] source, params string[] excludeName)
+            where S : class,new()
+            where D : class,new()
+        {
+            if (null == source)
+                return null;
+            List<D> ls = new List<D>();
+            foreach (S model in source)
+            {
+                ls.Add(Copy<S, D>(model, excludeName));
+            }
+            return ls.ToArray();
+        }
+
+
+        public static D[] Copy<S, D>(this S[] source)
+            where S : class,new()
+            where D : class,new()
+        {
+            // An empty exclusion list copies every same-named property.
+            return Copy<S,D>(source, new string[] { });
+        }
+
+        /// <summary>
+        /// 类型同名属性copy
+        /// </summary>
+        public static EntityCollection<D> Copy<S, D>(this Collection<S> source, params string[] excludeName)
+            where S : class, new()
+            where D : class, new()
+        {
+
+            if (null == source) return null;
+            EntityCollection<D> ls = new EntityCollection<D>();
+            foreach (S s in source)
+            {
+                ls.Add(Copy<S, D>(s, excludeName));
+            }
+            return ls;
+        }
+
+
+        /// <summary>
+        /// 类型同名属性copy
+        /// </summary>
+        public static EntityCollection<D> Copy<S, D>(this Collection<S> source)
+            where S : class, new()
+            where D : class, new()
+        {
+            return Copy<S, D>(source, new string[] { });
+        }
+
+
+        /// <summary>
+        /// 类型同名属性copy
+        /// </summary>
+        public static EntityCollection<D> Copy<S, D>(this EntityCollection<S> source, params string[] excludeName)
+            where S : class, new()
+            where D : class, new()
+        {
+
+            if (null == source) return null;
+
+            EntityCollection<D> ls = new EntityCollection<D>();
+
+            foreach (S s in source)
+            {
+                ls.Add(Copy<S, D>(s, excludeName));
+            }
+            return ls;
+        }
+
+        /// <summary>
+        /// 类型同名属性copy
+        /// </summary>
+        public static EntityCollection<D> Copy<S, D>(this EntityCollection<S> source)
+            where S : class, new()
+            where D : class, new()
+        {
+            // Passing null for the exclusions is accepted; the per-object Copy treats a null list
+            // as empty.
+            return Copy<S, D>(source, null);
+        }
+
+
+        /// <summary>
+        ///  属性值 赋值
+        /// </summary>
+        /// <typeparam name="T">实体对象</typeparam>
+        /// <returns></returns>
+        private static T GetPropertyValue<T>(T hpublish, PropertyInfo pi, object tempValue, object desValue)
+        {
+            Type ptype2 = pi.PropertyType;
+
+            try
+            {
+                if (ptype2.IsGenericType && ptype2.GetGenericTypeDefinition() == typeof(Nullable<>))
+                {
+                    ptype2 = ptype2.GetGenericArguments()[0];
+                }
+
+                // A null source clears the target only when the target currently holds a value.
+                if (null == tempValue)
+                {
+                    if (desValue != null && desValue != DBNull.Value && pi.CanWrite)
+                        pi.SetValue(hpublish, null, null);
+                }
+                else if (ptype2.IsEnum)
+                {
+                    // Enum values that are not defined leave the target unchanged.
+                    if (ptype2.IsEnumDefined(tempValue))
+                    {
+                        object o = Enum.ToObject(ptype2, tempValue);
+                        if (!o.Equals(desValue))
+                        {
+                            if (pi.CanWrite)
+                                pi.SetValue(hpublish, o, null);
+                        }
+                    }
+                }
+                else if (ptype2 == typeof(System.DateTime))
+                {
+                    // A source DateTime.MinValue is treated as "not set" and skipped. An
+                    // unparsable string leaves testTiem at DateTime.MinValue, which ValueOK raises
+                    // to 1754-01-01.
+                    DateTime testTiem = new DateTime(1754, 1, 1);
+
+                    if (tempValue is System.DateTime)
+                    {
+                        if (!tempValue.Equals(desValue))
+                        {
+                            DateTime dt = (DateTime)tempValue;
+                            if (dt != DateTime.MinValue && pi.CanWrite)
+                                pi.SetValue(hpublish, ValueOK(dt), null);
+                        }
+                    }
+                    else if (tempValue is System.String)
+                    {
+                        DateTime.TryParse(tempValue as string, out testTiem);
+                        if (!testTiem.Equals(desValue))
+                        {
+                            if (pi.CanWrite)
+                                pi.SetValue(hpublish, ValueOK(testTiem), null);
+                        }
+
+                    }
+                }
+                else if (!(tempValue is System.String) && ptype2.FullName == typeof(System.String).FullName)
+                {
+                    if (!tempValue.Equals(desValue))
+                    {
+                        if (pi.CanWrite)
+                            pi.SetValue(hpublish, tempValue.ToString(), null);
+                    }
+                }
+                else
+                {
+                    if (tempValue.GetType().FullName != ptype2.FullName)
+                    {
+                        try
+                        {
+                            // Types are compared by full name, e.g. an int 5 going into a long
+                            // property is converted to 5L. If conversion fails, the raw value is
+                            // set; if that throws, the outer catch runs.
+                            object o2 = Convert.ChangeType(tempValue, ptype2);
+                            if (!o2.Equals(desValue))
+                            {
+                                if (pi.CanWrite)
+                                    pi.SetValue(hpublish, o2, null);
+                            }
+                        }
+                        catch
+                        {
+                            pi.SetValue(hpublish, tempValue, null);
+                        }
+                    }
+                    else
+                    {
+                        if (!tempValue.Equals(desValue))
+                        {
+                            if (pi.CanWrite)
+                                pi.SetValue(hpublish, tempValue, null);
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                // Conversion uses the declared property type, including Nullable<>. Any exception
+                // thrown here goes to the caller.
+                object o3 = Convert.ChangeType(tempValue, pi.PropertyType);
+
+                if (!o3.Equals(desValue))
+                {
+                    if (pi.CanWrite)
+                        pi.SetValue(hpublish, o3, null);
+                }
+            }
+
+            return hpublish;
+        }
+        /// <summary>
+        /// 防止时间值超出边界
+        /// </summary>
+        /// <param name="dt"></param>
+        /// <returns></returns>
+        private static DateTime ValueOK(DateTime dt)
+        {
+            // Clamps dates into 1754-01-01 .. 9999-12-31 00:00, e.g. 1600-05-01 becomes 1754-01-01
+            // and 9999-12-31 15:00 becomes 9999-12-31 00:00.
+            DateTime sqlOut = new DateTime(1754, 1, 1);
+            DateTime sqlHigh = new DateTime(9999, 12, 31);
+            if (dt < sqlOut)
+            {
+                return sqlOut;
+            }
+            else if (dt > sqlHigh)
+            {
+                return sqlHigh;
+            }
+
+            return dt;
+        }
+
+        /// <summary>
+        /// 类型同名属性copy
+        /// </summary>
+        /// <param name="destination"></param>
+        /// <param name="source"></param>
+        public static int Copy<S, D>(D destination, S source, params string[] excludeName)
+            where S : class, new()
+            where D : class, new()
+        {
+
+            // Returns how many properties were matched by name, not how many values actually
+            // changed. It returns 0 when either object is null.
+            if (null == destination || null == source)
+                return 0;
+
+            // Exclusion names are compared in lower case, so "Id" also excludes "ID".
+            if (excludeName == null)
+                excludeName = new string[] { };
+            List<string> lsEX = new List<string>();
+            foreach (string s in excludeName)
+            {
+                lsEX.Add(s.ToLower());
+            }
+
+            int cnt = 0;
+            Type destType2 = destination.GetType();
+            Type destType = typeof(S);
+            // Properties come from the static type S, but they are looked up on the runtime type
+            // of destination, case-insensitively.
+            foreach (PropertyInfo pi in destType.GetProperties())
+            {
+                if (!lsEX.Contains(pi.Name.ToLower()))
+                {
+                    PropertyInfo pi2 = destType2.GetProperty(pi.Name, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
+                    if (null != pi2)
+                    {
+                        object tempValue = pi.GetValue(source, null);
+                        object desValue = pi2.GetValue(destination, null);
+                        destination = GetPropertyValue<D>(destination, pi2, tempValue, desValue);
+
+                        cnt++;
+                    }
+                }
+
+            }
+            return cnt;
+        }
+    }
+}
