@@ -57,7 +57,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             // property first, only its name is lowercased, e.g. {"Event":5,... becomes vent":5,...
             // after trimming and then {"event":5,... Otherwise an "event" field is prepended.
             string jsonStr = JsonConvert.ToJson(this, null);
-            string jsonStr2 = jsonStr.Replace("\r\n  ", "");
+            string jsonStr2 = jsonStr.Replace(Environment.NewLine + "  ", "");
             if (jsonStr2.IndexOf("{\"Event\":") == 0)
                 return ("{\"e" + jsonStr2.TrimStart(new char[] { '{', '\"', 'E' }));
             else

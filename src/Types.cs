@@ -171,10 +171,9 @@ namespace ElteTor.Aliexpress.Common.Utility
             {
                 try
                 {
-                    // Catches exceptions from either step. The inner call falls back to
-                    // default(T), not defaultValue, so a value no converter handles returns
-                    // default(T) here.
-                    return ConvertTo<T>(value);
+                    // Catches exceptions from either step; a value no converter handles returns
+                    // defaultValue.
+                    return ConvertTo<T>(value, defaultValue);
                 }
                 catch
                 {
@@ -183,7 +182,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             }
             // With ignoreException false, exceptions from the first converter step reach the
             // caller.
-            return ConvertTo<T>(value);
+            return ConvertTo<T>(value, defaultValue);
         }
 
         /// <summary>
@@ -1150,7 +1149,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         /// <returns></returns>
         public static bool IsArray(this object obj)
         {
-            return obj.IsType(typeof(Array));
+            return obj is Array;
         }
 
         /// <summary>
@@ -1266,10 +1265,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             // XmlSerializer needs a public type with a public parameterless constructor, otherwise
             // its constructor throws InvalidOperationException.
             XmlSerializer xs = new XmlSerializer(o.GetType());
-            // Only an existing file is written; FileMode.Create truncates it first. If the file is
-            // missing, nothing is written and no error is raised.
-            if (!File.Exists(fileName))
-                return;
+            // FileMode.Create creates the file or truncates an existing one.
             using (FileStream writer = new FileStream(fileName, FileMode.Create, FileAccess.Write))
             {
                 xs.Serialize(writer, o);
