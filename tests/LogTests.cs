@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.ServiceProcess;
+using System.Threading;
+using Xunit;
+
+// The logger and the service launcher share static state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ElteTor.Aliexpress.Common.Utility.Tests
+{
+    public class LogTests
+    {
+        private static string WaitForFile(string file, string text)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                if (File.Exists(file))
+                {
+                    string content = FileReadWrite.FileStreamStreamRead(file);
+                    if (content.Contains(text))
+                        return content;
+                }
+                Thread.Sleep(100);
+            }
+            throw new System.TimeoutException(file + " has no " + text);
+        }
+
+        [Fact]
+        public void WritesDailyFilesRollsOverAndRemovesOldMonths()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "/";
+            string old = root + "Log/2000-01";
+            Directory.CreateDirectory(old);
+            Directory.CreateDirectory(root + "Log/keep");
+            // Once the last writer has finished, an hour passes since the last cleanup.
+            var writer = (Thread)typeof(Log).GetField("t_hour", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (writer != null)
+                writer.Join();
+            typeof(Log).GetField("logHour", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+            Log.LogWritePath = root;
+            Assert.Equal(2000, Log.LogFileMaxLength);
+            Assert.Equal(30, Log.LogFileSaveMaxTime);
+
+            DateTime now = DateTime.Now;
+            string day = root + "Log/" + now.ToString("yyyy-MM") + "/" + now.ToString("dd");
+            Log.Write("hint line");
+            string content = WaitForFile(day + "OperationHintMemorize.text", "hint line");
+            Assert.Contains("正常的业务提示性日志记录", content);
+            Assert.False(Directory.Exists(old));
+            Assert.True(Directory.Exists(root + "Log/keep"));
+
+            Log.WriteError(new Exception("outer", new InvalidOperationException("inner cause")), "while testing");
+            content = WaitForFile(day + "ErrorMemorize.text", "inner cause");
+            Assert.Contains("while testing", content);
+            Assert.DoesNotContain("outer", content);
+
+            string big = new string('x', 2100);
+            Log.Write(big, LogMemorizeType.OperationAuditLog);
+            WaitForFile(day + "OperationAuditLog.text", big);
+            Log.Write("after rollover", LogMemorizeType.OperationAuditLog);
+            Assert.DoesNotContain(big, WaitForFile(day + "OperationAuditLog1.text", "after rollover"));
+        }
+    }
+
+    public class ConsoleService : ServiceBase, IServiceController
+    {
+        public static int Started;
+        public static int Stopped;
+        public static bool Fail;
+
+        public void Start()
+        {
+            Started++;
+            if (Fail)
+                throw new InvalidOperationException("cannot start");
+        }
+
+        protected override void OnStop()
+        {
+            Stopped++;
+        }
+    }
+
+    public class WinServiceControllerTests
+    {
+        [Fact]
+        public void StartOptionCreatesAndStartsTheService()
+        {
+            ConsoleService.Fail = false;
+            int started = ConsoleService.Started;
+            WinServiceController.State<ConsoleService>("ConsoleService", new[] { "-S" });
+            WinServiceController.State<ConsoleService>("ConsoleService", new[] { "-start" });
+            Assert.Equal(started + 2, ConsoleService.Started);
+        }
+
+        [Fact]
+        public void AFailedStartStopsTheService()
+        {
+            ConsoleService.Fail = true;
+            int stopped = ConsoleService.Stopped;
+            WinServiceController.State<ConsoleService>("ConsoleService", new[] { "-s" });
+            Assert.Equal(stopped + 1, ConsoleService.Stopped);
+            ConsoleService.Fail = false;
+        }
+    }
+}
