@@ -179,7 +179,7 @@ namespace Apache.NMS.ActiveMQ
             if (length >= 0)
                 ReadByte();
             if (command == "ERROR")
-                throw new IOException("STOMP ERROR from the broker: " + message + " " + Encoding.UTF8.GetString(body.ToArray()));
+                throw Broken("STOMP ERROR from the broker: " + message + " " + Encoding.UTF8.GetString(body.ToArray()));
             return command;
         }
 
@@ -196,8 +196,18 @@ namespace Apache.NMS.ActiveMQ
         {
             int b = stream.ReadByte();
             if (b < 0)
-                throw new IOException("The STOMP broker closed the connection.");
+                throw Broken("The STOMP broker closed the connection.");
             return b;
+        }
+
+        /// <summary>
+        /// The broker closes the connection after an ERROR frame, so Close has nothing left to do.
+        /// </summary>
+        private IOException Broken(string message)
+        {
+            client.Close();
+            client = null;
+            return new IOException(message);
         }
     }
 
