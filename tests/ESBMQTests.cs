@@ -34,5 +34,22 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
                 Assert.Equal("4", bytes.Headers["content-length"]);
             }
         }
+
+        [Fact]
+        public void MessageStartedWithAUserPublishesToATopic()
+        {
+            string run = Guid.NewGuid().ToString("N");
+            using (var subscriber = new StompSubscriber("127.0.0.1", 61613, "/topic/ElteTor.Tests", "run = '" + run + "'"))
+            {
+                using (var message = new ESBMQMessage())
+                {
+                    message.Start("tcp://127.0.0.1:61613", "user", "secret");
+                    message.CreateProducer(true, "ElteTor.Tests");
+                    message.SendMQMessage("topic text", new List<PrimitiveMap> { new PrimitiveMap { name = "run", value = run } });
+                }
+
+                Assert.Equal("topic text", Encoding.UTF8.GetString(subscriber.Read().Body));
+            }
+        }
     }
 }
