@@ -12,6 +12,13 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
 {
     public class LogTests
     {
+        private static void WaitForWriter()
+        {
+            var writer = (Thread)typeof(Log).GetField("t_hour", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (writer != null)
+                writer.Join();
+        }
+
         private static string WaitForFile(string file, string text)
         {
             for (int i = 0; i < 100; i++)
@@ -35,10 +42,9 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             Directory.CreateDirectory(old);
             Directory.CreateDirectory(root + "Log/keep");
             // Once the last writer has finished, an hour passes since the last cleanup.
-            var writer = (Thread)typeof(Log).GetField("t_hour", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            if (writer != null)
-                writer.Join();
+            WaitForWriter();
             typeof(Log).GetField("logHour", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+            string before = Log.LogWritePath;
             Log.LogWritePath = root;
             Assert.Equal(2000, Log.LogFileMaxLength);
             Assert.Equal(30, Log.LogFileSaveMaxTime);
@@ -61,6 +67,10 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             WaitForFile(day + "OperationAuditLog.text", big);
             Log.Write("after rollover", LogMemorizeType.OperationAuditLog);
             Assert.DoesNotContain(big, WaitForFile(day + "OperationAuditLog1.text", "after rollover"));
+
+            WaitForWriter();
+            Log.LogWritePath = before;
+            Directory.Delete(root, true);
         }
     }
 
