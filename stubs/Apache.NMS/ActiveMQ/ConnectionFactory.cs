@@ -83,7 +83,8 @@ namespace Apache.NMS.ActiveMQ
             }
             finally
             {
-                client.Close();
+                if (client != null)
+                    client.Close();
                 client = null;
             }
         }
