@@ -6,8 +6,7 @@ namespace Apache.NMS
 {
     public enum MsgDeliveryMode
     {
-        Persistent,
-        NonPersistent
+        Persistent
     }
 
     /// <summary>
