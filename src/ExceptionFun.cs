@@ -128,9 +128,10 @@ namespace ElteTor.Aliexpress.Common.Utility
 
             foreach (string key in dict.Keys)
             {
-                // Whole tags are removed, along with every identical occurrence of them. Tags
-                // whose every src uses the fixed host prefix are kept.
-                newHtml = newHtml.Replace(key, "");
+                // Whole tags are removed, along with every identical occurrence of them, whichever
+                // quotes they use in the HTML (the keys hold double quotes only). Tags whose every
+                // src uses the fixed host prefix are kept.
+                newHtml = Regex.Replace(newHtml, Regex.Escape(key).Replace("\"", "[\"']"), "");
             }
 
             return newHtml;

@@ -31,7 +31,7 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             var dict = ExceptionFun.GetHtmlImageFieldSrcDict(Html);
             Assert.Equal("http://x.example/a.png", Assert.Single(dict).Value);
 
-            Assert.Equal("<p>text" + Own + "</p>", ExceptionFun.RepHtmlImageSrc(Html.Replace("'", "\"")));
+            Assert.Equal("<p>text" + Own + "</p>", ExceptionFun.RepHtmlImageSrc(Html));
         }
     }
 }
