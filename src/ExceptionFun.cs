@@ -86,7 +86,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         {
             List<string> imgLst = new List<string>();
             string strC = str;
-            Regex regex = new Regex("<img[^>]+?[src]=[\"|\\']([\\s\\S]+?)[\"|\\'][^>]+\\>", RegexOptions.IgnoreCase);
+            Regex regex = new Regex("<img[^>]+?src=[\"|\\']([\\s\\S]+?)[\"|\\'][^>]*\\>", RegexOptions.IgnoreCase);
 
             MatchCollection matches = regex.Matches(strC);
 

@@ -32,6 +32,7 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             Assert.Equal("http://x.example/a.png", Assert.Single(dict).Value);
 
             Assert.Equal("<p>text" + Own + "</p>", ExceptionFun.RepHtmlImageSrc(Html));
+            Assert.Equal("<p><a href=\"y\">link</a></p>", ExceptionFun.RepHtmlImageSrc("<p><img src=\"http://x.example/c.png\"><a href=\"y\">link</a></p>"));
         }
     }
 }
