@@ -16,13 +16,6 @@ namespace ElteTor.Aliexpress.Common.Utility
             DateTime dtNow = DateTime.Now;
             int s= (int)(dtNow - begin).TotalSeconds;
 
-            // A morning-only setting is copied into the afternoon value, so one number covers the
-            // whole day. This mutates the caller's model.
-            if (sm.IntervalSeconds > 0 && sm.PMIntervalSeconds == 0)
-            {
-                sm.PMIntervalSeconds = sm.IntervalSeconds;
-            }
-
             // With both values zero, the wait is 864000000 ms, which is ten days.
             if (sm.IntervalSeconds == 0 && sm.PMIntervalSeconds == 0)
             {
@@ -72,8 +65,9 @@ namespace ElteTor.Aliexpress.Common.Utility
         }
 
         /// <summary>
-        /// The appSettings value under the API name has the form "morning|afternoon" in seconds. A
-        /// missing key or an unparsable part leaves that interval at 0.
+        /// The appSettings value under the API name has the form "morning|afternoon" in seconds; a
+        /// morning-only value covers the whole day. A missing key or an unparsable part leaves that
+        /// interval at 0.
         /// </summary>
         public static SyncFrequencyModel GetModelConfig(string apiName)
         {
@@ -91,6 +85,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                     // logic treats as unset.
                     int.TryParse(list[0],out config);
                     model.IntervalSeconds = config;
+                    model.PMIntervalSeconds = config;
                     if (list.Length>1)
                     {
                         int pmConfig = 0;

@@ -31,6 +31,10 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             Assert.Equal(0, bad.IntervalSeconds);
             Assert.Equal(30, bad.PMIntervalSeconds);
 
+            SyncFrequencyModel allDay = SyncFrequencyConfig.GetModelConfig("GetAllDayList");
+            Assert.Equal(90, allDay.IntervalSeconds);
+            Assert.Equal(90, allDay.PMIntervalSeconds);
+
             SyncFrequencyModel missing = SyncFrequencyConfig.GetModelConfig("NoSuchApi");
             Assert.Equal(0, missing.IntervalSeconds);
             Assert.Equal(0, missing.PMIntervalSeconds);
@@ -39,10 +43,15 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
         [Fact]
         public void GetConfIntervalSecondsWaitsForWhatIsLeftOfTheInterval()
         {
+            DateTime now = DateTime.Now;
             var model = new SyncFrequencyModel { IntervalSeconds = 60 };
-            int wait = SyncFrequencyConfig.GetConfIntervalSeconds(DateTime.Now.AddSeconds(-20), model);
-            Assert.InRange(wait, 40000, 41000);
-            Assert.Equal(60, model.PMIntervalSeconds);
+            int wait = SyncFrequencyConfig.GetConfIntervalSeconds(now.AddSeconds(-20), model);
+            // An afternoon set to zero is skipped until 23:59:59.
+            if (now.Hour < 13)
+                Assert.InRange(wait, 40000, 41000);
+            else
+                Assert.InRange(wait, (now.Date.AddSeconds(86399) - now).TotalMilliseconds - 3000, (now.Date.AddSeconds(86399) - now).TotalMilliseconds);
+            Assert.Equal(0, model.PMIntervalSeconds);
 
             var passed = new SyncFrequencyModel { IntervalSeconds = 60, PMIntervalSeconds = 60 };
             Assert.Equal(1000, SyncFrequencyConfig.GetConfIntervalSeconds(DateTime.Now.AddSeconds(-90), passed));
