@@ -20,22 +20,22 @@ namespace ElteTor.Aliexpress.Common.Utility
         private static Thread t_hour = null;
 
         /// <summary>
-        /// Configuration values that fail to parse leave the field at 0, not at its default,
-        /// because TryParse writes 0 on failure.
+        /// Configuration values that fail to parse leave the field at its default.
         /// </summary>
         static Log()
         {
             #region 获取LogFileMaxLength日志文件大小，默认为20MB
+            int configValue;
             string configLogFileMaxLength = ConfigurationManager.AppSettings["LogFileMaxLength"];
             if (!string.IsNullOrEmpty(configLogFileMaxLength))
             {
-                Int32.TryParse(configLogFileMaxLength, out _LogFileMaxLength);
+                if (Int32.TryParse(configLogFileMaxLength, out configValue)) _LogFileMaxLength = configValue;
             }
 
             string configLogFileSaveMaxTime = ConfigurationManager.AppSettings["LogFileSaveMaxTime"];
             if (!string.IsNullOrEmpty(configLogFileSaveMaxTime))
             {
-                Int32.TryParse(configLogFileSaveMaxTime, out _LogFileSaveMaxTime);
+                if (Int32.TryParse(configLogFileSaveMaxTime, out configValue)) _LogFileSaveMaxTime = configValue;
             }
             #endregion
         }
@@ -208,6 +208,9 @@ namespace ElteTor.Aliexpress.Common.Utility
                     {
                         if (LogQueueStr.Count < 1)
                         {
+                            // Cleared under the lock, so a write that comes after this empty check
+                            // starts a new worker instead of waiting on this finishing one.
+                            t_hour = null;
                             break;
                         }
                         item = LogQueueStr.Dequeue();

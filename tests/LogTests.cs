@@ -72,6 +72,33 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             Log.LogWritePath = before;
             Directory.Delete(root, true);
         }
+
+        private static void ReadLogSettings()
+        {
+            AppDomain.CurrentDomain.SetData("max", Log.LogFileMaxLength);
+            AppDomain.CurrentDomain.SetData("days", Log.LogFileSaveMaxTime);
+        }
+
+        [Fact]
+        public void SettingsThatAreNoNumbersKeepTheDefaults()
+        {
+            string config = Path.GetTempFileName();
+            File.WriteAllText(config, "<configuration><appSettings><add key=\"LogFileMaxLength\" value=\"big\" />"
+                + "<add key=\"LogFileSaveMaxTime\" value=\"month\" /></appSettings></configuration>");
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config };
+            AppDomain domain = AppDomain.CreateDomain("settings", null, setup);
+            try
+            {
+                domain.DoCallBack(ReadLogSettings);
+                Assert.Equal(1024 * 1024 * 20, domain.GetData("max"));
+                Assert.Equal(30, domain.GetData("days"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(config);
+            }
+        }
     }
 
     public class ConsoleService : ServiceBase, IServiceController
