@@ -65,7 +65,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                     {
                         Log.Write("消息服务启动开始");
                         // Kept outside the try so that a partially started instance can be stopped
-                        // on failure. The exception itself is not logged.
+                        // on failure; the exception is then logged by the outer catch.
                         T svc = null;
                         try
                         {
@@ -78,6 +78,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                             {
                                 svc.Stop();
                             }
+                            throw;
                         }
                     }
                 }

@@ -12,14 +12,14 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
 {
     public class LogTests
     {
-        private static void WaitForWriter()
+        internal static void WaitForWriter()
         {
             var writer = (Thread)typeof(Log).GetField("t_hour", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             if (writer != null)
                 writer.Join();
         }
 
-        private static string WaitForFile(string file, string text)
+        internal static string WaitForFile(string file, string text)
         {
             for (int i = 0; i < 100; i++)
             {
@@ -137,9 +137,19 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
         {
             ConsoleService.Fail = true;
             int stopped = ConsoleService.Stopped;
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "/";
+            string before = Log.LogWritePath;
+            Log.LogWritePath = root;
             WinServiceController.State<ConsoleService>("ConsoleService", new[] { "-s" });
             Assert.Equal(stopped + 1, ConsoleService.Stopped);
             ConsoleService.Fail = false;
+
+            // The failure is logged.
+            DateTime now = DateTime.Now;
+            LogTests.WaitForFile(root + "Log/" + now.ToString("yyyy-MM") + "/" + now.ToString("dd") + "OperationHintMemorize.text", "cannot start");
+            LogTests.WaitForWriter();
+            Log.LogWritePath = before;
+            Directory.Delete(root, true);
         }
     }
 }
