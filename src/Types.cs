@@ -90,12 +90,12 @@ namespace ElteTor.Aliexpress.Common.Utility
                 else
                 {
                     // If Convert.ChangeType fails the exception is swallowed and default(T) is
-                    // returned: "12" becomes 12 for int while "abc" becomes 0. null and DBNull
-                    // also give default(T).
+                    // returned: "12" becomes 12 for int and int? while "abc" becomes 0. null and
+                    // DBNull also give default(T).
                     object val = default(T);
                     try
                     {
-                        val = Convert.ChangeType(rowvalue, typeof(T));
+                        val = Convert.ChangeType(rowvalue, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                     }
                     catch (Exception)
                     {
@@ -192,12 +192,11 @@ namespace ElteTor.Aliexpress.Common.Utility
         /// <returns></returns>
         public static int ToInt(this object strValue, int defValue)
         {
-            // A parsed zero cannot be told apart from a failed parse, so both return defValue: "0"
-            // with defValue 5 yields 5. strValue must not be null, since ToString is called on it.
-            // The other numeric parsers below keep the same rule.
+            // Only a failed parse returns defValue: "0" with defValue 5 yields 0. strValue must not
+            // be null, since ToString is called on it. The other numeric parsers below keep the
+            // same rule.
             int ret = 0;
-            int.TryParse(strValue.ToString(), out ret);
-            return ret == 0 ? defValue : ret;
+            return int.TryParse(strValue.ToString(), out ret) ? ret : defValue;
         }
 
         /// <summary>
@@ -208,8 +207,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         public static byte ToTinyInt(this object strValue, byte defValue)
         {
             byte ret = 0;
-            byte.TryParse(strValue.ToString(), out ret);
-            return ret == 0 ? defValue : ret;
+            return byte.TryParse(strValue.ToString(), out ret) ? ret : defValue;
         }
 
         /// <summary>
@@ -220,8 +218,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         public static short ToSmallInt(this object strValue, short defValue)
         {
             short ret = 0;
-            short.TryParse(strValue.ToString(), out ret);
-            return ret == 0 ? defValue : ret;
+            return short.TryParse(strValue.ToString(), out ret) ? ret : defValue;
         }
 
         /// <summary>
@@ -234,8 +231,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             decimal ret = 0;
             // decimal.TryParse uses the current culture, so the accepted decimal separator depends
             // on the thread's culture.
-            decimal.TryParse(strValue.ToString(), out ret);
-            return ret == 0 ? defValue : ret;
+            return decimal.TryParse(strValue.ToString(), out ret) ? ret : defValue;
         }
 
         /// <summary>
@@ -246,8 +242,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         public static long ToBigInt(this object strValue, long defValue)
         {
             long ret = 0;
-            long.TryParse(strValue.ToString(), out ret);
-            return ret == 0 ? defValue : ret;
+            return long.TryParse(strValue.ToString(), out ret) ? ret : defValue;
         }
 
         /// <summary>
@@ -258,8 +253,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         public static decimal ToMoney(this object strValue, decimal defValue)
         {
             decimal ret = 0;
-            decimal.TryParse(strValue.ToString(), out ret);
-            return ret == 0 ? defValue : ret;
+            return decimal.TryParse(strValue.ToString(), out ret) ? ret : defValue;
         }
 
         /// <summary>
@@ -270,8 +264,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         public static int ToInteger(this object strValue, int defValue)
         {
             int ret = 0;
-            int.TryParse(strValue.ToString(), out ret);
-            return ret == 0 ? defValue : ret;
+            return int.TryParse(strValue.ToString(), out ret) ? ret : defValue;
         }
 
         /// <summary>
@@ -393,6 +386,21 @@ namespace ElteTor.Aliexpress.Common.Utility
             return BitConverter.GetBytes(intValue);
         }
 
+        /// <summary>
+        /// Cuts a UTF-8 body to the 65535 bytes that a 2-byte length field holds, before the
+        /// first character that does not fit whole.
+        /// </summary>
+        private static byte[] CutToUInt16Length(byte[] buf)
+        {
+            int len = ushort.MaxValue;
+            if (buf.Length <= len)
+                return buf;
+            // Continuation bytes (10xxxxxx) belong to the character that starts before them.
+            while ((buf[len] & 0xC0) == 0x80)
+                len--;
+            return buf.SubBytes(0, len);
+        }
+
         public static byte[] GetTLVbytes(this string intValue, int len)
         {
             List<byte> data = new List<byte>();
@@ -406,17 +414,18 @@ namespace ElteTor.Aliexpress.Common.Utility
             // len counts characters, not bytes, and a shorter string is padded on the left with
             // spaces to exactly len characters. For "ab" with len 4 the frame is 02, 04 00, then "
             // ab", seven bytes in all on a little-endian machine. The length field holds the UTF-8
-            // byte count, which exceeds len when characters take several bytes.
+            // byte count, which exceeds len when characters take several bytes; a body over 65535
+            // bytes is cut to whole characters that fit.
             if (intValue.Length > len)
             {
                 //如果超过了指定长度就截取一部分数据
-                GetStrBuffer = Encoding.UTF8.GetBytes(intValue.Substring(0, len));
+                GetStrBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(intValue.Substring(0, len)));
                 data.AddRange(((ushort)GetStrBuffer.Length).GetBytes());
                 data.AddRange(GetStrBuffer);
             }
             else
             {
-                GetStrBuffer = Encoding.UTF8.GetBytes(intValue.PadLeft(len));
+                GetStrBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(intValue.PadLeft(len)));
                 data.AddRange(((ushort)GetStrBuffer.Length).GetBytes());
                 data.AddRange(GetStrBuffer);
             }
@@ -465,7 +474,8 @@ namespace ElteTor.Aliexpress.Common.Utility
             data.Add(0x02);
 
             // Strings longer than 32767 characters are cut to that many characters before
-            // encoding; the length field then holds the UTF-8 byte count, not the character count.
+            // encoding; the length field then holds the UTF-8 byte count, not the character count,
+            // and a body over 65535 bytes is cut to whole characters that fit.
             int len = 1024 * 32 - 1;
 
             #region GetBytes
@@ -474,13 +484,13 @@ namespace ElteTor.Aliexpress.Common.Utility
             if (intValue.Length > len)
             {
                 //如果超过了最大长度就截取一部分数据
-                GetStrBuffer = Encoding.UTF8.GetBytes(intValue.Substring(0, len));
+                GetStrBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(intValue.Substring(0, len)));
                 data.AddRange(((ushort)GetStrBuffer.Length).GetBytes());
                 data.AddRange(GetStrBuffer);
             }
             else
             {
-                GetStrBuffer = Encoding.UTF8.GetBytes(intValue);
+                GetStrBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(intValue));
                 data.AddRange(((ushort)GetStrBuffer.Length).GetBytes());
                 data.AddRange(GetStrBuffer);
             }
@@ -537,7 +547,7 @@ namespace ElteTor.Aliexpress.Common.Utility
 
         public static char ToChar(this byte value, int startIndex)
         {
-            byte[] buf = new byte[1] { value };
+            byte[] buf = new byte[2] { value, 0 };
             return BitConverter.ToChar(buf, 0);
         }
 

@@ -38,6 +38,7 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             Assert.Equal("", DBNull.Value.DBVToString());
             Assert.Equal("3", 3.DBVToString());
             Assert.Equal(12, "12".DBValueToObj<int>());
+            Assert.Equal(12, "12".DBValueToObj<int?>());
             Assert.Equal(0, "abc".DBValueToObj<int>());
             Assert.Equal(0, DBNull.Value.DBValueToObj<int>());
 
@@ -49,11 +50,11 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
         }
 
         [Fact]
-        public void NumberParsersUseTheDefaultForZeroOrFailure()
+        public void NumberParsersUseTheDefaultOnFailure()
         {
             Assert.Equal(12, "12".ToInt());
             Assert.Equal(5, "x".ToInt(5));
-            Assert.Equal(5, "0".ToInt(5));
+            Assert.Equal(0, "0".ToInt(5));
             Assert.Equal((byte)200, "200".ToTinyInt());
             Assert.Equal((byte)1, "300".ToTinyInt(1));
             Assert.Equal((short)-3, "-3".ToSmallInt());
@@ -105,6 +106,7 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             Assert.Equal(1.5, 1.5.GetBytes().ToDouble());
             Assert.Equal(2.5f, 2.5f.GetBytes().ToFloat());
             Assert.Equal('z', 'z'.GetBytes().ToChar(0));
+            Assert.Equal('A', ((byte)0x41).ToChar(0));
             Assert.True(true.GetBytes().ToBool());
             Assert.Equal(-123.4567m, (-123.4567m).GetBytes().ToDecimal());
             Assert.Throws<Exception>(() => new byte[15].ToDecimal());
@@ -147,6 +149,15 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             Assert.Equal(new byte[] { 9, 8 }, frames.TLVBitToBytes(len, ref len));
             Assert.Equal(7, len);
             Assert.Equal("ab", "abcdef".GetTLVbytes(2).TLVBitToString(0, ref len));
+
+            // Over 65535 UTF-8 bytes, the body is cut at a whole character that still fits.
+            string wide = new string('压', 30000);
+            byte[] frame = wide.GetTLVbytes();
+            string read = frame.TLVBitToString(0, ref len);
+            Assert.Equal(frame.Length, len);
+            Assert.Equal(ushort.MaxValue / 3, read.Length);
+            Assert.StartsWith(read, wide);
+            Assert.Equal(ushort.MaxValue / 3, wide.GetTLVbytes(wide.Length).TLVBitToString(0, ref len).Length);
 
             Assert.Null(frames.TLVBitToBytes(0, ref len));
             Assert.Null(frames.TLVBitToString(6, ref len));
