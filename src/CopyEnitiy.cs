@@ -287,9 +287,8 @@ namespace ElteTor.Aliexpress.Common.Utility
                 }
                 else if (ptype2 == typeof(System.DateTime))
                 {
-                    // A source DateTime.MinValue is treated as "not set" and skipped. An
-                    // unparsable string leaves testTiem at DateTime.MinValue, which ValueOK raises
-                    // to 1754-01-01.
+                    // A source DateTime.MinValue is treated as "not set" and skipped, and so is an
+                    // empty or unparsable string.
                     DateTime testTiem = new DateTime(1754, 1, 1);
 
                     if (tempValue is System.DateTime)
@@ -303,8 +302,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                     }
                     else if (tempValue is System.String)
                     {
-                        DateTime.TryParse(tempValue as string, out testTiem);
-                        if (!testTiem.Equals(desValue))
+                        if (DateTime.TryParse(tempValue as string, out testTiem) && !testTiem.Equals(desValue))
                         {
                             if (pi.CanWrite)
                                 pi.SetValue(hpublish, ValueOK(testTiem), null);
@@ -353,11 +351,11 @@ namespace ElteTor.Aliexpress.Common.Utility
             }
             catch
             {
-                // Conversion uses the declared property type, including Nullable<>. Any exception
+                // Conversion uses the property type, with Nullable<> unwrapped. Any exception
                 // thrown here goes to the caller.
-                object o3 = Convert.ChangeType(tempValue, pi.PropertyType);
+                object o3 = Convert.ChangeType(tempValue, ptype2);
 
-                if (!o3.Equals(desValue))
+                if (!object.Equals(o3, desValue))
                 {
                     if (pi.CanWrite)
                         pi.SetValue(hpublish, o3, null);

@@ -62,7 +62,7 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             Assert.Null(existing.name);
             Assert.Equal(Status.On, existing.Level);
             Assert.Equal(new DateTime(2000, 1, 1), existing.Created);
-            Assert.Equal(new DateTime(1754, 1, 1), existing.Day);
+            Assert.Equal(new DateTime(2000, 1, 1), existing.Day);
             Assert.Equal("kept", existing.Note);
 
             Assert.Equal(new DateTime(1754, 1, 1), new SourceRow { Created = new DateTime(1600, 5, 1) }.Copy<SourceRow, TargetRow>().Created);
