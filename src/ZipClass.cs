@@ -42,9 +42,8 @@ namespace ElteTor.Aliexpress.Common.Utility
         public static MemoryStream CompressString(string text)
         {
             MemoryStream destFile = new MemoryStream(); 
-            // Encoding.Default depends on the system code page. UnCompressString must decode with
-            // the same code page to round-trip.
-            byte[] buffer = Encoding.Default.GetBytes(text);
+            // UTF-8 holds every character; UnCompressString decodes with it too.
+            byte[] buffer = Encoding.UTF8.GetBytes(text);
             using (GZipStream zipStream = new GZipStream(destFile,
                                                            CompressionMode.Compress))
             {
@@ -65,8 +64,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             {
                 using (var zip = new MemoryStream(byteSource))
                 {
-                    // Decompresses fully into memory before decoding with the system default code
-                    // page.
+                    // Decompresses fully into memory before decoding as UTF-8.
                     var gzip = new GZipStream(zip, CompressionMode.Decompress);
 
                     gzip.CopyTo(zipStream);
@@ -75,7 +73,7 @@ namespace ElteTor.Aliexpress.Common.Utility
 
                     byte[] unZip = zipStream.ToArray();
 
-                    return Encoding.Default.GetString(unZip, 0, unZip.Length);
+                    return Encoding.UTF8.GetString(unZip, 0, unZip.Length);
                 }
             }
         }  
@@ -114,21 +112,27 @@ namespace ElteTor.Aliexpress.Common.Utility
         {
             FileStream sourceFile = File.OpenRead(path);
             // The output path drops the last extension, for example "a.txt.gz" becomes "a.txt". A
-            // path with no '.' makes index -1, which throws.
-            int index = path.LastIndexOf('.');
+            // file name with no '.' makes index -1, which throws.
+            int index = path.LastIndexOf('.', path.Length - 1, Path.GetFileName(path).Length);
             FileStream destFile = File.Create(path.Substring(0, index));
             byte[] buffer = new byte[4096];
             int read;
-            using (GZipStream input = new GZipStream(sourceFile,
-                CompressionMode.Decompress, false))
+            try
             {
-                while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
+                using (GZipStream input = new GZipStream(sourceFile,
+                    CompressionMode.Decompress, false))
                 {
-                    destFile.Write(buffer, 0, read);
+                    while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        destFile.Write(buffer, 0, read);
+                    }
                 }
             }
-            sourceFile.Close();
-            destFile.Close();
+            finally
+            {
+                sourceFile.Close();
+                destFile.Close();
+            }
         }
 
     }
