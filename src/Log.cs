@@ -127,9 +127,11 @@ namespace ElteTor.Aliexpress.Common.Utility
                 lock (LogQueueStr)
                 {
                     LogQueueStr.Enqueue(logInfo);
-                    // A new worker starts whenever the last one is not Running, so a worker that
-                    // has finished draining is replaced on the next write.
-                    if (t_hour == null || t_hour.ThreadState != System.Threading.ThreadState.Running)
+                    // A new worker starts whenever the last one has found the queue empty or ended,
+                    // so a worker that has finished draining is replaced on the next write. One
+                    // that waits for this lock is still alive, so no second worker appends to the
+                    // same file at the same time.
+                    if (t_hour == null || !t_hour.IsAlive)
                     {
                         t_hour = new Thread(AutoDeleteOldLogAndWriteLogFile);
                         t_hour.Start();
