@@ -1019,14 +1019,14 @@ namespace ElteTor.Aliexpress.Common.Utility
                 throw new ArgumentException(String.Format("Property '{0}' not found.", propertyName), propertyName);
 
             // Types are compared by FullName. On a mismatch the value goes through
-            // Convert.ChangeType and any conversion error is swallowed, leaving the property
-            // unchanged. value must not be null. Read-only properties are skipped only on this
-            // conversion path.
+            // Convert.ChangeType (to the underlying type of a Nullable<>) and any conversion error
+            // is swallowed, leaving the property unchanged. value must not be null. Read-only
+            // properties are skipped only on this conversion path.
             if (property.PropertyType.FullName != value.GetType().FullName)
             {
                 try
                 {
-                    object val2 = Convert.ChangeType(value, property.PropertyType);
+                    object val2 = Convert.ChangeType(value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
                     if (property.CanWrite)
                     {
                         property.SetValue(obj, val2, null);
@@ -1364,10 +1364,11 @@ namespace ElteTor.Aliexpress.Common.Utility
         public static T ToType<T>(this object value)
         {
             // The rethrow keeps the original stack trace. Convert.ChangeType needs an IConvertible
-            // value, and null to a value type throws InvalidCastException.
+            // value, and null to a value type throws InvalidCastException; a Nullable<> target is
+            // converted to its underlying type.
             try
             {
-                return (T)Convert.ChangeType(value, typeof(T));
+                return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
             catch
             {

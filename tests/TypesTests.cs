@@ -78,6 +78,7 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
         public void CastsAndTypeChecks()
         {
             Assert.Equal(12, "12".ToType<int>());
+            Assert.Equal(12, "12".ToType<int?>());
             Assert.Throws<FormatException>(() => "x".ToType<int>());
             Assert.Equal("s", ((object)"s").Type2T<string>());
             Assert.Equal(0, ((object)null).UnsafeCast<int>());
@@ -208,6 +209,9 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
             Assert.Equal(12, goods.Id);
             goods.SetPropertyValue("Name", "m");
             Assert.Equal("m", goods.Name);
+            var row = new TargetRow();
+            row.SetPropertyValue("Created", "2020-01-02");
+            Assert.Equal(new DateTime(2020, 1, 2), row.Created);
 
             Assert.Equal(new[] { "Id", "Name" }, goods.GetPropertyName());
         }
