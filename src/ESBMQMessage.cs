@@ -118,9 +118,9 @@ namespace ElteTor.Aliexpress.Common.Utility
                 }
                 else
                 {
-                    ActiveMQQueue queue3 = new ActiveMQQueue(strTopicName);
+                    ActiveMQQueue queue = new ActiveMQQueue(strTopicName);
                     //主题 发送队列
-                    producer = session.CreateProducer(queue3);
+                    producer = session.CreateProducer(queue);
                 }
             }
         }

@@ -56,12 +56,11 @@ namespace ElteTor.Aliexpress.Common.Utility
             // The serializer's indentation is removed first. When the serializer puts the Event
             // property first, only its name is lowercased, e.g. {"Event":5,... becomes vent":5,...
             // after trimming and then {"event":5,... Otherwise an "event" field is prepended.
-            string jsonStr = JsonConvert.ToJson(this, null);
-            string jsonStr2 = jsonStr.Replace(Environment.NewLine + "  ", "");
-            if (jsonStr2.IndexOf("{\"Event\":") == 0)
-                return ("{\"e" + jsonStr2.TrimStart(new char[] { '{', '\"', 'E' }));
+            string jsonStr = JsonConvert.ToJson(this, null).Replace(Environment.NewLine + "  ", "");
+            if (jsonStr.IndexOf("{\"Event\":") == 0)
+                return ("{\"e" + jsonStr.TrimStart(new char[] { '{', '\"', 'E' }));
             else
-                return ("{\"event\":" + eventNumber + "," + jsonStr2.TrimStart(new char[] { '{' }));
+                return ("{\"event\":" + eventNumber + "," + jsonStr.TrimStart(new char[] { '{' }));
         }
     }
 
@@ -84,22 +83,21 @@ namespace ElteTor.Aliexpress.Common.Utility
             // long, hence the offset. Empty input gives null.
             if (!string.IsNullOrEmpty(receiverContent))
             {
-                string receiverContent2 = receiverContent;
-                int nIndex2 = receiverContent2.IndexOf("\"event\":");
-                int nIndex3 = receiverContent2.IndexOf("'event':");
-                if (nIndex2 > -1 || nIndex3 > -1)
+                int doubleQuotedIndex = receiverContent.IndexOf("\"event\":");
+                int singleQuotedIndex = receiverContent.IndexOf("'event':");
+                if (doubleQuotedIndex > -1 || singleQuotedIndex > -1)
                 {
-                    if (nIndex2 > -1)
+                    if (doubleQuotedIndex > -1)
                     {
-                        receiverContent = receiverContent2.Substring(0, nIndex2) + "\"Event\":" +
-                        receiverContent2.Substring(nIndex2 + 8);
+                        receiverContent = receiverContent.Substring(0, doubleQuotedIndex) + "\"Event\":" +
+                        receiverContent.Substring(doubleQuotedIndex + 8);
                     }
                     else
                     {
-                        if (nIndex3 > -1)
+                        if (singleQuotedIndex > -1)
                         {
-                            receiverContent = receiverContent2.Substring(0, nIndex3) + "\"Event\":" +
-                            receiverContent2.Substring(nIndex3 + 8);
+                            receiverContent = receiverContent.Substring(0, singleQuotedIndex) + "\"Event\":" +
+                            receiverContent.Substring(singleQuotedIndex + 8);
                         }
                     }
      
@@ -191,11 +189,11 @@ namespace ElteTor.Aliexpress.Common.Utility
             return null;
         }
 
-        private int e;
+        private int _event;
         public int Event
         {
-            get { return e; }
-            set { e = value; }
+            get { return _event; }
+            set { _event = value; }
         }
         public string ToJson()
         {
