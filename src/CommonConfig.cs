@@ -12,11 +12,11 @@ namespace ElteTor.Aliexpress.Common.Utility
         {
             get
             {
-                string IsTest = System.Configuration.ConfigurationManager.AppSettings["IsTest"];
+                string isTest = System.Configuration.ConfigurationManager.AppSettings["IsTest"];
 
                 // A missing IsTest setting counts as a test site. Only a value other than "true"
                 // (in any case) turns it off.
-                if (IsTest == null || IsTest.ToLower() == "true")
+                if (isTest == null || isTest.ToLower() == "true")
                     return true;
                 else
                     return false;

@@ -35,7 +35,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         {
             // Joins every left item with every right item. Commas are trimmed, so empty parts
             // collapse, e.g. {"a",""} x {"1"} gives "a,1" and "1".
-            return left.SelectMany(arrt0 => right, (arrt0, arrt1) => string.Format("{0},{1}", arrt0, arrt1).Trim(',')).ToArray<string>();
+            return left.SelectMany(leftItem => right, (leftItem, rightItem) => string.Format("{0},{1}", leftItem, rightItem).Trim(',')).ToArray();
         }
 
         private static Dictionary<string, string> HtmlImageFieldSrcDict(List<string> fields)
@@ -50,23 +50,17 @@ namespace ElteTor.Aliexpress.Common.Utility
 
                 MatchCollection matches = regex.Matches(s);
 
-                string[] values = new String[matches.Count];
-
                 string srcValue = "";
                 int iCount = 0;
                 for (int i = 0; i < matches.Count; i++)
                 {
                     string strMatch = matches[i].Value.ToLower();
-                    string flg = strMatch.Substring(0, 2);
 
                     // Only the double-quoted src=" form is stripped. GetHtmlImageFields has
                     // already turned single quotes into double quotes.
                     srcValue = strMatch.Replace(" ", "").Replace("src=\"", "").TrimEnd('\"');
-                    if (srcValue.StartsWith("http://hz00.i.aliimg.com"))
-                    {
-                    }
-                    else
-                        iCount ++;
+                    if (!srcValue.StartsWith("http://hz00.i.aliimg.com"))
+                        iCount++;
                 }
 
                 if (iCount > 0)
@@ -85,13 +79,10 @@ namespace ElteTor.Aliexpress.Common.Utility
         public static List<string> GetHtmlImageFields(string str)
         {
             List<string> imgLst = new List<string>();
-            string strC = str;
             Regex regex = new Regex("<img[^>]+?src=[\"|\\']([\\s\\S]+?)[\"|\\'][^>]*\\>", RegexOptions.IgnoreCase);
 
-            MatchCollection matches = regex.Matches(strC);
+            MatchCollection matches = regex.Matches(str);
 
-
-            string[] values = new String[matches.Count];
             for (int i = 0; i < matches.Count; i++)
             {
                 // Quotes are normalized to double so that the src stripping handles single-quoted

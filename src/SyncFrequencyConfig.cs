@@ -41,8 +41,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                     return 1000;
                 }
 
-                int config = 1000 + (sm.IntervalSeconds - s) * 1000;
-                return config;
+                return 1000 + (sm.IntervalSeconds - s) * 1000;
             }
             else
             {
@@ -59,8 +58,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                     return 1000;
                 }
 
-                int config = 1000 + (sm.PMIntervalSeconds - s) * 1000;
-                return config;
+                return 1000 + (sm.PMIntervalSeconds - s) * 1000;
             }
         }
 

@@ -53,7 +53,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                                 control.WaitForStatus(ServiceControllerStatus.Stopped);
                             }
 
-                            string fileName = AppDomain.CurrentDomain.BaseDirectory + System.AppDomain.CurrentDomain.FriendlyName;
+                            string fileName = AppDomain.CurrentDomain.BaseDirectory + svcName;
                             ManagedInstallerClass.InstallHelper(new string[] { "/u", fileName });
                         }
                         else
@@ -72,7 +72,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                             svc = new T();
                             svc.Start();
                         }
-                        catch (Exception ex)
+                        catch
                         {
                             if (null != svc)
                             {

@@ -43,7 +43,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         /// <summary>
         /// The encoding parameter is not used; the string is read as-is.
         /// </summary>
-        public static T ToXml<T>(this string str, Encoding ecnoding) where T : class
+        public static T ToXml<T>(this string str, Encoding encoding) where T : class
         {
             XmlReader reader
                     = XmlReader.Create(new StringReader(str), new XmlReaderSettings());
