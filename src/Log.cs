@@ -16,8 +16,8 @@ namespace ElteTor.Aliexpress.Common.Utility
         /// Hour of the last cleanup pass; -1 forces a pass on the first write after start-up.
         /// </summary>
         private static int logHour = -1;
-        private static Queue<LogInfo> LogQueueStr = new Queue<LogInfo>();
-        private static Thread t_hour = null;
+        private static Queue<LogInfo> logQueue = new Queue<LogInfo>();
+        private static Thread writerThread = null;
 
         /// <summary>
         /// Configuration values that fail to parse leave the field at its default.
@@ -114,7 +114,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         ///<Summary>
         /// 记录日志str是提示作用
         /// </Summary>
-        /// <param name="slogType">日志内容类型__LogMemorizeType枚举</param>
+        /// <param name="elogMType">日志内容类型__LogMemorizeType枚举</param>
         /// <param name="slogValue">日志内容</param>
         public static void Write(string slogValue, LogMemorizeType elogMType)
         {
@@ -124,17 +124,17 @@ namespace ElteTor.Aliexpress.Common.Utility
                 logInfo.LogString = slogValue;
                 logInfo.LogMType = elogMType;
                 logInfo.LogTime = DateTime.Now;
-                lock (LogQueueStr)
+                lock (logQueue)
                 {
-                    LogQueueStr.Enqueue(logInfo);
+                    logQueue.Enqueue(logInfo);
                     // A new worker starts whenever the last one has found the queue empty or ended,
                     // so a worker that has finished draining is replaced on the next write. One
                     // that waits for this lock is still alive, so no second worker appends to the
                     // same file at the same time.
-                    if (t_hour == null || !t_hour.IsAlive)
+                    if (writerThread == null || !writerThread.IsAlive)
                     {
-                        t_hour = new Thread(AutoDeleteOldLogAndWriteLogFile);
-                        t_hour.Start();
+                        writerThread = new Thread(AutoDeleteOldLogAndWriteLogFile);
+                        writerThread.Start();
                     }
                 }
             }
@@ -161,8 +161,8 @@ namespace ElteTor.Aliexpress.Common.Utility
             {
                 if (System.IO.File.Exists(spath + sfileName_cursor))
                 {
-                    System.IO.FileInfo readFilei = new System.IO.FileInfo(spath + sfileName_cursor);
-                    if (readFilei.Length > LogFileMaxLength)
+                    System.IO.FileInfo fileInfo = new System.IO.FileInfo(spath + sfileName_cursor);
+                    if (fileInfo.Length > LogFileMaxLength)
                     {
                         sfileName_cursor = string.Format("{0}{1}.text", sfileName.Replace(".text", ""), i);
                     }
@@ -200,22 +200,22 @@ namespace ElteTor.Aliexpress.Common.Utility
         {
             try
             {
-                int LogQueueStrCount = LogQueueStr.Count;
+                int queuedCount = logQueue.Count;
                 // Bounded by the count at entry plus 5, so entries added during the pass may stay
                 // queued until the next worker runs.
-                for (int i = 0; i < LogQueueStrCount + 5; i++)
+                for (int i = 0; i < queuedCount + 5; i++)
                 {
                     LogInfo item;
-                    lock (LogQueueStr)
+                    lock (logQueue)
                     {
-                        if (LogQueueStr.Count < 1)
+                        if (logQueue.Count < 1)
                         {
                             // Cleared under the lock, so a write that comes after this empty check
                             // starts a new worker instead of waiting on this finishing one.
-                            t_hour = null;
+                            writerThread = null;
                             break;
                         }
-                        item = LogQueueStr.Dequeue();
+                        item = logQueue.Dequeue();
                     }
                     if (null != item)
                     {
@@ -249,26 +249,26 @@ namespace ElteTor.Aliexpress.Common.Utility
         /// <summary>
         /// 删除旧的日志
         /// </summary>
-        /// <param name="fi"></param>
-        private static void DeleteNotLogFile(DirectoryInfo fi)
+        /// <param name="monthDirectory"></param>
+        private static void DeleteExpiredLogFiles(DirectoryInfo monthDirectory)
         {
-            string fileName = fi.Name;
+            string directoryName = monthDirectory.Name;
             // The folder name must parse as a date, e.g. "2024-03"; other folders throw and are
             // skipped by the caller.
-            DateTime logDateTime = Convert.ToDateTime(fileName);
+            DateTime logDateTime = Convert.ToDateTime(directoryName);
             DateTime nowDateTime = DateTime.Now.AddDays(-_LogFileSaveMaxTime);
             // Compares year*100+month, e.g. 2024-03 gives 202403. Whole months earlier than the
             // cutoff month are deleted outright.
-            long logyyyyMMdd = logDateTime.Year * 100 + logDateTime.Month;
-            long nowyyyyMMdd = nowDateTime.Year * 100 + nowDateTime.Month;
-            if (logyyyyMMdd < nowyyyyMMdd)
+            long logyyyyMM = logDateTime.Year * 100 + logDateTime.Month;
+            long nowyyyyMM = nowDateTime.Year * 100 + nowDateTime.Month;
+            if (logyyyyMM < nowyyyyMM)
             {
-                Directory.Delete(fi.FullName, true);
+                Directory.Delete(monthDirectory.FullName, true);
             }
-            else if (logyyyyMMdd == nowyyyyMMdd)
+            else if (logyyyyMM == nowyyyyMM)
             {
                 //如果在同一个月份需要查到对应的dd.tex的文件进行删除
-                FileInfo[] ftfiles = fi.GetFiles();
+                FileInfo[] ftfiles = monthDirectory.GetFiles();
                 for (int index = 0; index < ftfiles.Length; index++)
                 {
                     try
@@ -314,7 +314,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                             DirectoryInfo directoryInfo = dis[i];
                             try
                             {
-                                DeleteNotLogFile(directoryInfo);
+                                DeleteExpiredLogFiles(directoryInfo);
                             }
                             catch
                             {

@@ -14,7 +14,7 @@ namespace ElteTor.Aliexpress.Common.Utility.Tests
     {
         internal static void WaitForWriter()
         {
-            var writer = (Thread)typeof(Log).GetField("t_hour", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var writer = (Thread)typeof(Log).GetField("writerThread", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             if (writer != null)
                 writer.Join();
         }
