@@ -26,7 +26,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             if (destination == null || null == source)
                 return null;
 
-            List<S> lsDB = new List<S>();//新增的数据
+            List<S> newItems = new List<S>();//新增的数据
             Type typeS = typeof(S);
             foreach (S model in source)
             {
@@ -37,39 +37,32 @@ namespace ElteTor.Aliexpress.Common.Utility
                     return null;
 
                 object keyValue = pi.GetValue(model, null);
-                // keyValue must not be null, because FindEntiity calls keyValue.Equals on it.
-                D dest = FindEntiity<D>(destination, keyFildName, keyValue);//根据 key值 查找传人的 bdc 实体对象
+                // keyValue must not be null, because FindEntity calls keyValue.Equals on it.
+                D dest = FindEntity<D>(destination, keyFildName, keyValue);//根据 key值 查找传人的 bdc 实体对象
                 if (null == dest)
                 {
                     // New items are added only after this loop, so two source items with the same
                     // key both become new entries instead of the second updating the first.
-                    lsDB.Add(model);
+                    newItems.Add(model);
                 }
                 else
                 {
-                    S s = model;
-                    D d = dest;
-                    Copy<S, D>(s, d, excludeName);
+                    Copy<S, D>(model, dest, excludeName);
                 }
             }//end for each
 
-            foreach (S model in lsDB)
+            foreach (S model in newItems)
             {
-
-                S s = model;
-                D d = Copy<S, D>(s, excludeName);
-                destination.Add(d);
-
+                destination.Add(Copy<S, D>(model, excludeName));
             }
 
             //bf 删除在数据库没有存在的数据
-            List<D> lsS = new List<D>();//
+            List<D> unmatchedItems = new List<D>();//
             Type typeD = typeof(D);
             // This pass runs after the additions, so the items just appended always find their
             // source and are never returned for removal.
             foreach (D model in destination)
             {
-                D d1 = model;
                 PropertyInfo pi = typeD.GetProperty(keyFildName, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
                 // A null return here comes after destination has already been updated and
                 // extended.
@@ -77,16 +70,16 @@ namespace ElteTor.Aliexpress.Common.Utility
                     return null;
 
                 object keyValue = pi.GetValue(model, null);
-                S s = FindEntiity<S>(source, keyFildName, keyValue);//根据 key值 查找传人的 bdc 实体对象
+                S s = FindEntity<S>(source, keyFildName, keyValue);//根据 key值 查找传人的 bdc 实体对象
                 if (null == s)
                 {
-                    lsS.Add(d1);
+                    unmatchedItems.Add(model);
                 }
             }
 
             // Returns null rather than an empty array when nothing is left over.
-            if (lsS.Count > 0)
-                return lsS.ToArray();
+            if (unmatchedItems.Count > 0)
+                return unmatchedItems.ToArray();
             else
                 return null;
         }
@@ -99,7 +92,7 @@ namespace ElteTor.Aliexpress.Common.Utility
         /// <param name="keyFildName"></param>
         /// <param name="keyValue"></param>
         /// <returns></returns>
-        private static D FindEntiity<D>(EntityCollection<D> destination,string keyFildName, object keyValue)
+        private static D FindEntity<D>(EntityCollection<D> destination,string keyFildName, object keyValue)
             where D : class, new()
         {
 
@@ -133,8 +126,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             where D : class, new()
         {
             D d = new D();
-            Type tempType = typeof(S);
-            int n = Copy<S, D>(d, source);
+            Copy<S, D>(d, source);
             return d;
         }
 
@@ -146,8 +138,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             where D : class,new()
         {
             D d = new D();
-            Type tempType = typeof(S);
-            int n = Copy<S, D>(d, source, excludeName);
+            Copy<S, D>(d, source, excludeName);
             return d;
         }
 
@@ -158,8 +149,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             where S : class,new()
             where D : class,new() 
         {
-            Type tempType = typeof(S);
-            int n = Copy<S, D>(destination, source, excludeName);
+            Copy<S, D>(destination, source, excludeName);
             return destination;
         }
 
@@ -255,41 +245,41 @@ namespace ElteTor.Aliexpress.Common.Utility
         /// </summary>
         /// <typeparam name="T">实体对象</typeparam>
         /// <returns></returns>
-        private static T GetPropertyValue<T>(T hpublish, PropertyInfo pi, object tempValue, object desValue)
+        private static T GetPropertyValue<T>(T target, PropertyInfo pi, object tempValue, object desValue)
         {
-            Type ptype2 = pi.PropertyType;
+            Type propertyType = pi.PropertyType;
 
             try
             {
-                if (ptype2.IsGenericType && ptype2.GetGenericTypeDefinition() == typeof(Nullable<>))
+                if (propertyType.IsGenericType && propertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                 {
-                    ptype2 = ptype2.GetGenericArguments()[0];
+                    propertyType = propertyType.GetGenericArguments()[0];
                 }
 
                 // A null source clears the target only when the target currently holds a value.
                 if (null == tempValue)
                 {
                     if (desValue != null && desValue != DBNull.Value && pi.CanWrite)
-                        pi.SetValue(hpublish, null, null);
+                        pi.SetValue(target, null, null);
                 }
-                else if (ptype2.IsEnum)
+                else if (propertyType.IsEnum)
                 {
                     // Enum values that are not defined leave the target unchanged.
-                    if (ptype2.IsEnumDefined(tempValue))
+                    if (propertyType.IsEnumDefined(tempValue))
                     {
-                        object o = Enum.ToObject(ptype2, tempValue);
-                        if (!o.Equals(desValue))
+                        object enumValue = Enum.ToObject(propertyType, tempValue);
+                        if (!enumValue.Equals(desValue))
                         {
                             if (pi.CanWrite)
-                                pi.SetValue(hpublish, o, null);
+                                pi.SetValue(target, enumValue, null);
                         }
                     }
                 }
-                else if (ptype2 == typeof(System.DateTime))
+                else if (propertyType == typeof(System.DateTime))
                 {
                     // A source DateTime.MinValue is treated as "not set" and skipped, and so is an
                     // empty or unparsable string.
-                    DateTime testTiem = new DateTime(1754, 1, 1);
+                    DateTime parsedTime;
 
                     if (tempValue is System.DateTime)
                     {
@@ -297,46 +287,46 @@ namespace ElteTor.Aliexpress.Common.Utility
                         {
                             DateTime dt = (DateTime)tempValue;
                             if (dt != DateTime.MinValue && pi.CanWrite)
-                                pi.SetValue(hpublish, ValueOK(dt), null);
+                                pi.SetValue(target, ValueOK(dt), null);
                         }
                     }
                     else if (tempValue is System.String)
                     {
-                        if (DateTime.TryParse(tempValue as string, out testTiem) && !testTiem.Equals(desValue))
+                        if (DateTime.TryParse(tempValue as string, out parsedTime) && !parsedTime.Equals(desValue))
                         {
                             if (pi.CanWrite)
-                                pi.SetValue(hpublish, ValueOK(testTiem), null);
+                                pi.SetValue(target, ValueOK(parsedTime), null);
                         }
 
                     }
                 }
-                else if (!(tempValue is System.String) && ptype2.FullName == typeof(System.String).FullName)
+                else if (!(tempValue is System.String) && propertyType.FullName == typeof(System.String).FullName)
                 {
                     if (!tempValue.Equals(desValue))
                     {
                         if (pi.CanWrite)
-                            pi.SetValue(hpublish, tempValue.ToString(), null);
+                            pi.SetValue(target, tempValue.ToString(), null);
                     }
                 }
                 else
                 {
-                    if (tempValue.GetType().FullName != ptype2.FullName)
+                    if (tempValue.GetType().FullName != propertyType.FullName)
                     {
                         try
                         {
                             // Types are compared by full name, e.g. an int 5 going into a long
                             // property is converted to 5L. If conversion fails, the raw value is
                             // set; if that throws, the outer catch runs.
-                            object o2 = Convert.ChangeType(tempValue, ptype2);
-                            if (!o2.Equals(desValue))
+                            object converted = Convert.ChangeType(tempValue, propertyType);
+                            if (!converted.Equals(desValue))
                             {
                                 if (pi.CanWrite)
-                                    pi.SetValue(hpublish, o2, null);
+                                    pi.SetValue(target, converted, null);
                             }
                         }
                         catch
                         {
-                            pi.SetValue(hpublish, tempValue, null);
+                            pi.SetValue(target, tempValue, null);
                         }
                     }
                     else
@@ -344,7 +334,7 @@ namespace ElteTor.Aliexpress.Common.Utility
                         if (!tempValue.Equals(desValue))
                         {
                             if (pi.CanWrite)
-                                pi.SetValue(hpublish, tempValue, null);
+                                pi.SetValue(target, tempValue, null);
                         }
                     }
                 }
@@ -353,16 +343,16 @@ namespace ElteTor.Aliexpress.Common.Utility
             {
                 // Conversion uses the property type, with Nullable<> unwrapped. Any exception
                 // thrown here goes to the caller.
-                object o3 = Convert.ChangeType(tempValue, ptype2);
+                object converted = Convert.ChangeType(tempValue, propertyType);
 
-                if (!object.Equals(o3, desValue))
+                if (!object.Equals(converted, desValue))
                 {
                     if (pi.CanWrite)
-                        pi.SetValue(hpublish, o3, null);
+                        pi.SetValue(target, converted, null);
                 }
             }
 
-            return hpublish;
+            return target;
         }
         /// <summary>
         /// 防止时间值超出边界
@@ -373,11 +363,11 @@ namespace ElteTor.Aliexpress.Common.Utility
         {
             // Clamps dates into 1754-01-01 .. 9999-12-31 00:00, e.g. 1600-05-01 becomes 1754-01-01
             // and 9999-12-31 15:00 becomes 9999-12-31 00:00.
-            DateTime sqlOut = new DateTime(1754, 1, 1);
+            DateTime sqlLow = new DateTime(1754, 1, 1);
             DateTime sqlHigh = new DateTime(9999, 12, 31);
-            if (dt < sqlOut)
+            if (dt < sqlLow)
             {
-                return sqlOut;
+                return sqlLow;
             }
             else if (dt > sqlHigh)
             {
@@ -405,27 +395,27 @@ namespace ElteTor.Aliexpress.Common.Utility
             // Exclusion names are compared in lower case, so "Id" also excludes "ID".
             if (excludeName == null)
                 excludeName = new string[] { };
-            List<string> lsEX = new List<string>();
+            List<string> excludedNames = new List<string>();
             foreach (string s in excludeName)
             {
-                lsEX.Add(s.ToLower());
+                excludedNames.Add(s.ToLower());
             }
 
             int cnt = 0;
-            Type destType2 = destination.GetType();
-            Type destType = typeof(S);
+            Type destType = destination.GetType();
+            Type sourceType = typeof(S);
             // Properties come from the static type S, but they are looked up on the runtime type
             // of destination, case-insensitively.
-            foreach (PropertyInfo pi in destType.GetProperties())
+            foreach (PropertyInfo pi in sourceType.GetProperties())
             {
-                if (!lsEX.Contains(pi.Name.ToLower()))
+                if (!excludedNames.Contains(pi.Name.ToLower()))
                 {
-                    PropertyInfo pi2 = destType2.GetProperty(pi.Name, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
-                    if (null != pi2)
+                    PropertyInfo destProperty = destType.GetProperty(pi.Name, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
+                    if (null != destProperty)
                     {
                         object tempValue = pi.GetValue(source, null);
-                        object desValue = pi2.GetValue(destination, null);
-                        destination = GetPropertyValue<D>(destination, pi2, tempValue, desValue);
+                        object desValue = destProperty.GetValue(destination, null);
+                        destination = GetPropertyValue<D>(destination, destProperty, tempValue, desValue);
 
                         cnt++;
                     }
