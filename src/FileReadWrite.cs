@@ -170,9 +170,9 @@ namespace ElteTor.Aliexpress.Common.Utility
             {
                 // BinaryWriter.Write(string) prefixes the UTF-8 bytes with a 7-bit encoded length;
                 // FileStreamBinaryReader expects exactly that layout.
-                using (BinaryWriter _binwrite = new BinaryWriter(fs))
+                using (BinaryWriter binWriter = new BinaryWriter(fs))
                 {
-                    _binwrite.Write(WriteLineString);
+                    binWriter.Write(WriteLineString);
                 }
             }
         }
@@ -189,11 +189,11 @@ namespace ElteTor.Aliexpress.Common.Utility
             CheckFileNamePathDirectory(sPathFileName);
             using (FileStream fs = new FileStream(sPathFileName, fFileMode))
             {
-                using (BinaryWriter _binwrite = new BinaryWriter(fs))
+                using (BinaryWriter binWriter = new BinaryWriter(fs))
                 {
                     // Raw bytes with no length prefix; read them back with FileStreamReaderByte,
                     // not FileStreamBinaryReader.
-                    _binwrite.Write(WriteLineByte);
+                    binWriter.Write(WriteLineByte);
                 }
             }
         }
@@ -209,17 +209,13 @@ namespace ElteTor.Aliexpress.Common.Utility
             }
             using (FileStream fs = new FileStream(sPathFileName, FileMode.Open))
             {
-                using (StreamReader sr = new StreamReader(fs))
+                // Rewinds to the start so the length-prefixed string is read from the first byte.
+                fs.Position = 0;
+                using (BinaryReader binReader = new BinaryReader(fs))
                 {
-                    // Rewinds to the start so the length-prefixed string is read from the first
-                    // byte.
-                    fs.Position = 0;
-                    using (BinaryReader binReader = new BinaryReader(fs))
-                    {
-                        // Reads only the first length-prefixed string; anything appended later is
-                        // ignored.
-                        return binReader.ReadString();
-                    }
+                    // Reads only the first length-prefixed string; anything appended later is
+                    // ignored.
+                    return binReader.ReadString();
                 }
             }
         }
@@ -235,14 +231,11 @@ namespace ElteTor.Aliexpress.Common.Utility
             }
             using (FileStream fs = new FileStream(sPathFileName, FileMode.Open))
             {
-                using (StreamReader sr = new StreamReader(fs))
+                fs.Position = 0;
+                using (BinaryReader binReader = new BinaryReader(fs))
                 {
-                    fs.Position = 0;
-                    using (BinaryReader binReader = new BinaryReader(fs))
-                    {
-                        // The cast limits this read to files under 2 GB.
-                        return binReader.ReadBytes((int)fs.Length);
-                    }
+                    // The cast limits this read to files under 2 GB.
+                    return binReader.ReadBytes((int)fs.Length);
                 }
             }
         }
