@@ -270,23 +270,23 @@ namespace ElteTor.Aliexpress.Common.Utility
         /// <summary>
         /// 转为布尔类型
         /// </summary>
-        /// <param name="ExPRession"></param>
+        /// <param name="expression"></param>
         /// <param name="defValue"></param>
         /// <returns></returns>
-        public static bool ToBool(this object ExPRession, bool defValue)
+        public static bool ToBool(this object expression, bool defValue)
         {
             // Comparison is case-insensitive and accepts only "true", "false", "1" and "0";
             // anything else, including null, returns defValue.
-            if (ExPRession != null)
+            if (expression != null)
             {
                 // 开始进行比较
-                if (string.Compare(ExPRession.ToString(), "true", true) == 0)
+                if (string.Compare(expression.ToString(), "true", true) == 0)
                     return true;
-                if (string.Compare(ExPRession.ToString(), "false", true) == 0)
+                if (string.Compare(expression.ToString(), "false", true) == 0)
                     return false;
-                if (string.Compare(ExPRession.ToString(), "1", true) == 0)
+                if (string.Compare(expression.ToString(), "1", true) == 0)
                     return true;
-                if (string.Compare(ExPRession.ToString(), "0", true) == 0)
+                if (string.Compare(expression.ToString(), "0", true) == 0)
                     return false;
             }
             return defValue;
@@ -301,13 +301,13 @@ namespace ElteTor.Aliexpress.Common.Utility
         /// <returns></returns>
         public static byte[] SubBytes(this byte[] bytesValue, int startIndex, int length)
         {
-            int Len = bytesValue.Length;
+            int len = bytesValue.Length;
             // The whole-array case returns the same array instance, not a copy, so writes to the
             // result change the input. Any range that does not fit returns null rather than
             // throwing.
-            if (startIndex == 0 && length == Len)
+            if (startIndex == 0 && length == len)
                 return bytesValue;
-            if (startIndex < Len && (startIndex + length) <= Len)
+            if (startIndex < len && (startIndex + length) <= len)
             {
                 byte[] buf = new byte[length];
                 Buffer.BlockCopy(bytesValue, startIndex, buf, 0, length);
@@ -320,29 +320,29 @@ namespace ElteTor.Aliexpress.Common.Utility
         }
         #region
 
-        public static byte[] GetBytes(this short intValue)
+        public static byte[] GetBytes(this short value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this int intValue)
+        public static byte[] GetBytes(this int value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this long intValue)
+        public static byte[] GetBytes(this long value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this decimal intValue)
+        public static byte[] GetBytes(this decimal value)
         {
             // Packs the four Int32 parts from Decimal.GetBits (low, middle, high, then sign and
             // scale) as 16 bytes in BitConverter order; ToDecimal(byte[]) reads them back in the
             // same order.
             List<byte> data = new List<byte>();
 
-            int[] bits = Decimal.GetBits(intValue);
+            int[] bits = Decimal.GetBits(value);
 
             data.AddRange(BitConverter.GetBytes(bits[0]));
             data.AddRange(BitConverter.GetBytes(bits[1]));
@@ -351,39 +351,39 @@ namespace ElteTor.Aliexpress.Common.Utility
             return data.ToArray();
         }
 
-        public static byte[] GetBytes(this bool intValue)
+        public static byte[] GetBytes(this bool value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this char intValue)
+        public static byte[] GetBytes(this char value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this double intValue)
+        public static byte[] GetBytes(this double value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this float intValue)
+        public static byte[] GetBytes(this float value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this uint intValue)
+        public static byte[] GetBytes(this uint value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this ulong intValue)
+        public static byte[] GetBytes(this ulong value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this ushort intValue)
+        public static byte[] GetBytes(this ushort value)
         {
-            return BitConverter.GetBytes(intValue);
+            return BitConverter.GetBytes(value);
         }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             return buf.SubBytes(0, len);
         }
 
-        public static byte[] GetTLVbytes(this string intValue, int len)
+        public static byte[] GetTLVbytes(this string value, int len)
         {
             List<byte> data = new List<byte>();
 
@@ -410,31 +410,31 @@ namespace ElteTor.Aliexpress.Common.Utility
 
             #region GetBytes
 
-            byte[] GetStrBuffer;
+            byte[] strBuffer;
             // len counts characters, not bytes, and a shorter string is padded on the left with
             // spaces to exactly len characters. For "ab" with len 4 the frame is 02, 04 00, then "
             // ab", seven bytes in all on a little-endian machine. The length field holds the UTF-8
             // byte count, which exceeds len when characters take several bytes; a body over 65535
             // bytes is cut to whole characters that fit.
-            if (intValue.Length > len)
+            if (value.Length > len)
             {
                 //如果超过了指定长度就截取一部分数据
-                GetStrBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(intValue.Substring(0, len)));
-                data.AddRange(((ushort)GetStrBuffer.Length).GetBytes());
-                data.AddRange(GetStrBuffer);
+                strBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(value.Substring(0, len)));
+                data.AddRange(((ushort)strBuffer.Length).GetBytes());
+                data.AddRange(strBuffer);
             }
             else
             {
-                GetStrBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(intValue.PadLeft(len)));
-                data.AddRange(((ushort)GetStrBuffer.Length).GetBytes());
-                data.AddRange(GetStrBuffer);
+                strBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(value.PadLeft(len)));
+                data.AddRange(((ushort)strBuffer.Length).GetBytes());
+                data.AddRange(strBuffer);
             }
             #endregion
 
             return data.ToArray();
         }
 
-        public static byte[] GetTLVbytes(this byte[] intValue)
+        public static byte[] GetTLVbytes(this byte[] value)
         {
             List<byte> data = new List<byte>();
 
@@ -447,18 +447,18 @@ namespace ElteTor.Aliexpress.Common.Utility
 
             #region GetBytes
 
-            if (intValue.Length > len)
+            if (value.Length > len)
             {
                 //如果超过了最大长度就截取一部分数据
-                byte[] buf = intValue.SubBytes(0, len);
+                byte[] buf = value.SubBytes(0, len);
 
                 data.AddRange(buf.Length.GetBytes());
                 data.AddRange(buf);
             }
             else
             {
-                data.AddRange(intValue.Length.GetBytes());
-                data.AddRange(intValue);
+                data.AddRange(value.Length.GetBytes());
+                data.AddRange(value);
             }
 
             #endregion
@@ -466,7 +466,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             return data.ToArray();
         }
 
-        public static byte[] GetTLVbytes(this string intValue)
+        public static byte[] GetTLVbytes(this string value)
         {
             List<byte> data = new List<byte>();
 
@@ -480,19 +480,19 @@ namespace ElteTor.Aliexpress.Common.Utility
 
             #region GetBytes
 
-            byte[] GetStrBuffer;
-            if (intValue.Length > len)
+            byte[] strBuffer;
+            if (value.Length > len)
             {
                 //如果超过了最大长度就截取一部分数据
-                GetStrBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(intValue.Substring(0, len)));
-                data.AddRange(((ushort)GetStrBuffer.Length).GetBytes());
-                data.AddRange(GetStrBuffer);
+                strBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(value.Substring(0, len)));
+                data.AddRange(((ushort)strBuffer.Length).GetBytes());
+                data.AddRange(strBuffer);
             }
             else
             {
-                GetStrBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(intValue));
-                data.AddRange(((ushort)GetStrBuffer.Length).GetBytes());
-                data.AddRange(GetStrBuffer);
+                strBuffer = CutToUInt16Length(Encoding.UTF8.GetBytes(value));
+                data.AddRange(((ushort)strBuffer.Length).GetBytes());
+                data.AddRange(strBuffer);
             }
 
             #endregion
@@ -500,24 +500,24 @@ namespace ElteTor.Aliexpress.Common.Utility
             return data.ToArray();
         }
 
-        public static byte[] GetBytes(this string intValue)
+        public static byte[] GetBytes(this string value)
         {
-            return Encoding.UTF8.GetBytes(intValue);
+            return Encoding.UTF8.GetBytes(value);
         }
 
-        public static byte[] GetBytes(this string intValue, int len)
+        public static byte[] GetBytes(this string value, int len)
         {
-            byte[] stearrayByte = Encoding.UTF8.GetBytes(intValue);
+            byte[] strBytes = Encoding.UTF8.GetBytes(value);
             // Fixed-width field: longer byte arrays are cut to len bytes and shorter ones are
             // padded on the right with spaces (0x20), so "ab" with len 4 gives 61 62 20 20.
-            if (stearrayByte.Length > len)
+            if (strBytes.Length > len)
             {
-                return SubBytes(stearrayByte, 0, len);
+                return SubBytes(strBytes, 0, len);
             }
             else
             {
                 List<byte> data = new List<byte>();
-                data.AddRange(stearrayByte);
+                data.AddRange(strBytes);
                 for (int i = data.Count; i < len; i++)
                 {
                     data.Add(0x20);
@@ -679,19 +679,19 @@ namespace ElteTor.Aliexpress.Common.Utility
         public static byte[] TLVBitToBytes(this byte[] value, int iStateAt, ref int bitLen)
         {
             //第一位是类型标识
-            byte[] szLen = value.SubBytes(iStateAt, 1);
+            byte[] tag = value.SubBytes(iStateAt, 1);
             // Only a 0x04 frame is read: one tag byte, a 4-byte Int32 length in BitConverter byte
             // order, then the body. bitLen is set to the whole frame length so the caller can step
             // to the next frame; a 10-byte body gives 15. iStateAt must lie inside the array,
-            // because SubBytes returns null past the end and szLen[0] would then throw.
-            if (0x04 == szLen[0])
+            // because SubBytes returns null past the end and tag[0] would then throw.
+            if (0x04 == tag[0])
             {
-                byte[] _len = value.SubBytes(iStateAt + 1, 4);
-                if (_len != null)
+                byte[] lengthBytes = value.SubBytes(iStateAt + 1, 4);
+                if (lengthBytes != null)
                 {
-                    int _len2 = _len.ToInt();
-                    bitLen = _len2 + 5;
-                    return value.SubBytes(iStateAt + 5, _len2);
+                    int bodyLength = lengthBytes.ToInt();
+                    bitLen = bodyLength + 5;
+                    return value.SubBytes(iStateAt + 5, bodyLength);
                 }
             }
             return null;
@@ -708,22 +708,22 @@ namespace ElteTor.Aliexpress.Common.Utility
         {
             string result = "";
             //第一位是类型标识
-            byte[] szLen = value.SubBytes(iStateAt, 1);
+            byte[] tag = value.SubBytes(iStateAt, 1);
             // Reads a 0x02 frame: tag, 2-byte UInt16 length, UTF-8 body. Bytes 02 03 00 61 62 63
             // give "abc" with bitLen 6 on a little-endian machine. Any other tag returns null and
             // leaves bitLen untouched; a truncated body returns null after bitLen has already been
             // set.
-            if (0x02 == szLen[0])
+            if (0x02 == tag[0])
             {
-                byte[] _len = value.SubBytes(iStateAt + 1, 2);
-                if (_len != null)
+                byte[] lengthBytes = value.SubBytes(iStateAt + 1, 2);
+                if (lengthBytes != null)
                 {
-                    ushort _len2 = _len.ToUInt16();
-                    bitLen = _len2 + 3;
-                    byte[] value2 = value.SubBytes(iStateAt + 3, _len2);
-                    if (value2 != null)
+                    ushort bodyLength = lengthBytes.ToUInt16();
+                    bitLen = bodyLength + 3;
+                    byte[] body = value.SubBytes(iStateAt + 3, bodyLength);
+                    if (body != null)
                     {
-                        result = value2.BitToString();
+                        result = body.BitToString();
                     }
                     else
                     {
@@ -976,14 +976,13 @@ namespace ElteTor.Aliexpress.Common.Utility
         {
             List<string> proNames = new List<string>();
             //只取同时有set和get方法的属性 
-            var AllProps = from prop in typeof(T).GetProperties(BindingFlags.Instance | BindingFlags.Public) where prop.CanRead && prop.CanWrite select prop;
+            var allProps = from prop in typeof(T).GetProperties(BindingFlags.Instance | BindingFlags.Public) where prop.CanRead && prop.CanWrite select prop;
             //对象obj的属性进行循环 
-            foreach (var prop in AllProps)
+            foreach (var prop in allProps)
             {
                 proNames.Add(prop.Name);
             }
-            string[] result = proNames.ToArray();
-            return result;
+            return proNames.ToArray();
         }
         /// <summary>
         /// 获取object属性值，注意：对象必须有属性
@@ -1026,10 +1025,10 @@ namespace ElteTor.Aliexpress.Common.Utility
             {
                 try
                 {
-                    object val2 = Convert.ChangeType(value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
+                    object converted = Convert.ChangeType(value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
                     if (property.CanWrite)
                     {
-                        property.SetValue(obj, val2, null);
+                        property.SetValue(obj, converted, null);
                     }
                 }
                 catch { }
@@ -1114,14 +1113,14 @@ namespace ElteTor.Aliexpress.Common.Utility
         {
             // D cannot be inferred, so both type arguments must be given. The property is looked
             // up on the runtime type; a missing property or attribute returns null.
-            PropertyInfo fi = evalue.GetType().GetProperty(propertyName);
+            PropertyInfo property = evalue.GetType().GetProperty(propertyName);
 
-            if (null == fi)
+            if (null == property)
             {
                 return null;
             }
 
-            object[] attributes = fi.GetCustomAttributes(typeof(D), false);
+            object[] attributes = property.GetCustomAttributes(typeof(D), false);
 
             if ((attributes != null) && (attributes.Length > 0))
             {
@@ -1350,7 +1349,7 @@ namespace ElteTor.Aliexpress.Common.Utility
             using (TextReader tr = new StringReader(xml))
             using (XmlReader xr = XmlReader.Create(tr, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
             {
-                result = (object)xs.Deserialize(xr);
+                result = xs.Deserialize(xr);
             }
 
             return result;
@@ -1463,13 +1462,13 @@ namespace ElteTor.Aliexpress.Common.Utility
 
         public static int GetFieldAttributeCount<T>(this T evalue) 
         {
-            var prop = evalue.GetType().GetProperties();
+            var props = evalue.GetType().GetProperties();
             // Counts public properties of the runtime type that carry FieldAttribute, ignoring
             // attributes inherited from overridden members; returns 0 when none do.
-            var ProList = from prop1 in prop where prop1.GetCustomAttributes(typeof(FieldAttribute), false).Where(c => c != null).Count() > 0 select prop1;
-            if (ProList != null && ProList.Count()> 0)
+            var fieldProps = from prop in props where prop.GetCustomAttributes(typeof(FieldAttribute), false).Where(c => c != null).Count() > 0 select prop;
+            if (fieldProps != null && fieldProps.Count()> 0)
             {
-                return ProList.Count();
+                return fieldProps.Count();
             }
             return 0;
         }
